@@ -56,9 +56,10 @@ namespace NoecoBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Makes a new channel and does not close the old one. ProgramLogin must follow,
-            // because this contract uses SessionMode.Required and the login is bound to the
-            // channel.
+            // Aborts the old channel, which may be faulted, and makes a new one. ProgramLogin
+            // must follow, because this contract uses SessionMode.Required and the login is bound
+            // to the channel.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServiceContract>(valueA, valueB).Channel;
         }
 
@@ -99,14 +100,11 @@ namespace NoecoBridge
                         Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (result == null) ? System.DBNull.Value : result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                // Unlike AS_DataRequest and the other reads, a timeout here also reconnects and
-                // retries, so the updates may be sent twice if the first call reached the server.
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName,
-                        Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (result == null) ? System.DBNull.Value : result;
+                // A timeout is reported with the inactivity message and not retried, because the
+                // first call may have reached the server and the updates would be applied twice.
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (System.Exception e)
             {

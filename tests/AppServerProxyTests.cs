@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace NoecoBridge.Tests
@@ -75,6 +77,17 @@ namespace NoecoBridge.Tests
             object parameters = new object[] { "z" };
             proxy.AS_Execute("escribir", "UPDATE escribir SET nombre = ?", ref parameters, ref owner);
             Assert.Equal(3, parameters);
+
+            // A timeout is reported and not retried, so updates that reached the server are applied once.
+            using var other = Connect(server.Port);
+            Sql(proxy, "CREATE TABLE lento (n)");
+            Sql(proxy, "INSERT INTO lento WITH RECURSIVE c(n) AS (SELECT 1 UNION ALL SELECT n + 1 FROM c WHERE n < 8000) SELECT n FROM c");
+            Sql(proxy, "CREATE TRIGGER despacio AFTER INSERT ON escribir BEGIN SELECT count(*) FROM lento a, lento b WHERE a.n < b.n; END");
+            var channel = (IContextChannel)typeof(AppServerProxy).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            var e = Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("escribir", new object[] { new object[] { 4, "d" } }, 0, out errors, ref owner));
+            Assert.Equal(typeof(TimeoutException).FullName + Inactivity, e.Message);
+            Assert.Equal(new object[] { new object[] { 1L } }, Sql(other, "SELECT count(*) FROM escribir WHERE id = 4"));
         }
 
         [Fact]
