@@ -32,11 +32,11 @@ namespace NoecoBridge
         private Object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// g_valueA and g_valueB hold the last Set_Appserver arguments, so InicializaServer can
+        /// g_host and g_port hold the last Set_Appserver arguments, so InicializaServer can
         /// rebuild the channel with the same settings.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public AppServerProxy() { }
 
@@ -48,19 +48,19 @@ namespace NoecoBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Aborts the old channel, which may be faulted, and makes a new one. ProgramLogin
             // must follow, because this contract uses SessionMode.Required and the login is bound
             // to the channel.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IAppServiceContract>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServiceContract>(host, port).Channel;
         }
 
         /// <summary>

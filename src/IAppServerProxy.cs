@@ -13,7 +13,7 @@ namespace NoecoBridge
         /// Must be called before any other member, because every call goes through the channel
         /// built here.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// A result of 1 means the login was refused. InicializaServer relies on this value.
         /// </summary>
