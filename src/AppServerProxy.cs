@@ -444,9 +444,7 @@ namespace NoecoBridge
         {
             try
             {
-                DateTime ldFecha;
-                ldFecha = com.BuscarFechaServidor();
-                return ldFecha;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -533,11 +531,7 @@ namespace NoecoBridge
         {
             try
             {
-                Object[] _data_in;
-                _data_in = (Object[])pDataIN;
-                int lBnRes;
-                lBnRes = com.GenerarRMT(_data_in);
-                return lBnRes;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -564,9 +558,7 @@ namespace NoecoBridge
         {
             try
             {
-                Object[] _data_in;
-                _data_in = (Object[])pDataIN;
-                com.AsignaEmpresa(_data_in);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -594,17 +586,9 @@ namespace NoecoBridge
         /// <returns>Código de Error</returns>
         public Int32 EjecutarSQL(Object pDataIN, out Object pDataOUT, out string pStError)
         {
-            // Each error path uses its own locals because the out arguments must be set fresh on
-            // every call path.
             Object[] _data_in;
             Object[] _data_out;
-            Object[] _data_in1;
-            Object[] _data_out1;
-            Object[] _data_in2;
-            Object[] _data_out2;
             int lBnRes;
-            int lBnRes1;
-            int lBnRes2; 
             
             try
             {
@@ -623,18 +607,18 @@ namespace NoecoBridge
                 // A lost connection or a timeout reconnects, logs in again and retries once. A
                 // failing retry leaves the method unwrapped.
                 InicializaServer();
-                _data_in1 = (Object[])pDataIN;
-                lBnRes1 = com.EjecutarSQL(_data_in1, out _data_out1, out pStError);
-                pDataOUT = _data_out1;
-                return lBnRes1;
+                _data_in = (Object[])pDataIN;
+                lBnRes = com.EjecutarSQL(_data_in, out _data_out, out pStError);
+                pDataOUT = _data_out;
+                return lBnRes;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                _data_in2 = (Object[])pDataIN;
-                lBnRes2 = com.EjecutarSQL(_data_in2, out _data_out2, out pStError);
-                pDataOUT = _data_out2;
-                return lBnRes2;
+                _data_in = (Object[])pDataIN;
+                lBnRes = com.EjecutarSQL(_data_in, out _data_out, out pStError);
+                pDataOUT = _data_out;
+                return lBnRes;
             }
             catch (Exception e)
             {
