@@ -133,7 +133,7 @@ namespace NoecoBridge
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] local_params;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 local_params = (object[])Params;
             else
             { local_params = new object[1]; local_params[0] = Params; }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace NoecoBridge
 {
     /// <summary>
-    /// Implementação da implementação na aplicação contável.
+    /// Interface COM do servidor da aplicação contável.
     /// </summary>
     [ComVisible(true), Guid("A72AD053-8363-4F73-AEA5-9832F1A103D0")]
     public interface IAppServerProxy
